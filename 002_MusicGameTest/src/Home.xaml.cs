@@ -7,7 +7,6 @@ using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
 using System.Windows.Media;
 using System.Diagnostics;
-using MusicGame;
 using Microsoft.Xna.Framework.Media;
 using Microsoft.Advertising.Mobile.UI;
 using System.IO;
@@ -78,7 +77,7 @@ namespace MusicGameTest
         private void resumeButton_Click(object sender, RoutedEventArgs e)
         {
             MyGameState state = SaveGameState.loadGame();
-            if (state.DifficultyMode == GameMode.MultipleChoice)
+            if (state.DifficultyMode == Difficulty.MULTIPLE_CHOICE)
             {
                 pageToNavigateTo = "/Name My Tune Shared;component/MultipleChoiceMode.xaml";
             }
