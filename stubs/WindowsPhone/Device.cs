@@ -10,6 +10,7 @@ using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Media;
 using System.Windows.Markup;
 using System.Windows.Navigation;
 using System.Windows.Shapes;
@@ -312,8 +313,10 @@ namespace WindowsPhone
             foreach (UIElement element in Elements(Page, true))
             {
                 string shown = Describe(element);
-                if (!string.IsNullOrEmpty(shown)) output.WriteLine("  " + shown);
+                if (!string.IsNullOrEmpty(shown)) output.WriteLine("  " + shown.Replace("\n", "\n  "));
             }
+            // No sound here: the speaker's song is printed instead.
+            if (MediaPlayer.State == MediaState.Playing && MediaPlayer.Song != null) output.WriteLine("  (the speaker plays " + MediaPlayer.Song.Name + ")");
         }
 
         static string Describe(UIElement element)
@@ -323,7 +326,9 @@ namespace WindowsPhone
             switch (element)
             {
                 case TextBlock text: return text.Text;
-                case Button button: return "[" + name + (button.Content is string content ? ": " + content : "") + "]" + disabled;
+                case Button button:
+                    bool accent = button.Background is SolidColorBrush brush && brush.Color.Equals(Application.Current.Resources["PhoneAccentColor"]);
+                    return "[" + name + (button.Content is string content ? ": " + content : "") + "]" + disabled + (accent ? " (highlighted)" : "");
                 case CheckBox box: return "[" + (box.IsChecked == true ? "x" : " ") + "] " + name + ": " + box.Content + disabled;
                 case ListPicker picker:
                     return name + ": " + string.Join(" | ", picker.Items.Select((item, i) => i == picker.SelectedIndex ? "<" + item + ">" : item.ToString())) + disabled;
