@@ -104,7 +104,6 @@ namespace System.Windows.Media
     {
         public byte A, R, G, B;
         public static Color FromArgb(byte a, byte r, byte g, byte b) { return new Color { A = a, R = r, G = g, B = b }; }
-        public override string ToString() { return string.Format("#{0:X2}{1:X2}{2:X2}{3:X2}", A, R, G, B); }
     }
 
     public class Brush { }

@@ -106,19 +106,27 @@ namespace WindowsPhone
                 output.WriteLine("The app is in the background: activate it first.");
                 return;
             }
-            switch (words[0])
+            try
             {
-                case "tap": Tap(name); break;
-                case "pick": Pick(name, rest); break;
-                case "type": TypeText(name, rest); break;
-                case "key": PressKey(name, rest); break;
-                case "back": Guard(Back); break;
-                case "wait": Wait(double.Parse(name, CultureInfo.InvariantCulture)); break;
-                case "ok": case "cancel": output.WriteLine("No message box is asking."); break;
-                case "deactivate": Deactivate(); break;
-                case "activate": Activate(); break;
-                case "quit": Close(); return;
-                default: output.WriteLine("Commands: tap NAME, pick NAME N, type NAME TEXT, key NAME Enter|Back, back, wait SECONDS, ok, cancel, deactivate, activate, quit"); return;
+                switch (words[0])
+                {
+                    case "tap": Tap(name); break;
+                    case "pick": Pick(name, int.Parse(rest, CultureInfo.InvariantCulture)); break;
+                    case "type": TypeText(name, rest); break;
+                    case "key": PressKey(name, (Key)Enum.Parse(typeof(Key), rest, true)); break;
+                    case "back": Guard(Back); break;
+                    case "wait": Wait(double.Parse(name, CultureInfo.InvariantCulture)); break;
+                    case "ok": case "cancel": output.WriteLine("No message box is asking."); break;
+                    case "deactivate": Deactivate(); break;
+                    case "activate": Activate(); break;
+                    case "quit": Close(); return;
+                    default: throw new FormatException();
+                }
+            }
+            catch (Exception e) when (e is FormatException || e is ArgumentException)
+            {
+                output.WriteLine("Commands: tap NAME, pick NAME N, type NAME TEXT, key NAME Enter|Back, back, wait SECONDS, ok, cancel, deactivate, activate, quit");
+                return;
             }
             Settle();
             PrintScreen();
@@ -153,15 +161,14 @@ namespace WindowsPhone
             });
         }
 
-        void Pick(string name, string number)
+        void Pick(string name, int index)
         {
             Control element = Target<Control>(name);
-            int index = int.Parse(number, CultureInfo.InvariantCulture);
             Guard(() =>
             {
-                if (element is ListPicker picker && index < picker.Items.Count) picker.SelectedIndex = index;
-                else if (element is AutoCompleteBox box && index < box.Suggestions.Count) box.Text = box.Suggestions[index];
-                else if (element != null) output.WriteLine(name + " has no item " + number);
+                if (element is ListPicker picker && index >= 0 && index < picker.Items.Count) picker.SelectedIndex = index;
+                else if (element is AutoCompleteBox box && index >= 0 && index < box.Suggestions.Count) box.Text = box.Suggestions[index];
+                else if (element != null) output.WriteLine(name + " has no item " + index);
             });
         }
 
@@ -173,11 +180,10 @@ namespace WindowsPhone
             Guard(() => box.RaiseKey(System.Windows.Input.Key.Unknown));
         }
 
-        void PressKey(string name, string key)
+        void PressKey(string name, Key pressed)
         {
             AutoCompleteBox box = Target<AutoCompleteBox>(name);
             if (box == null) return;
-            Key pressed = (Key)Enum.Parse(typeof(Key), key, true);
             if (pressed == System.Windows.Input.Key.Back && box.Text.Length > 0) box.Text = box.Text.Substring(0, box.Text.Length - 1);
             Guard(() => box.RaiseKey(pressed));
         }

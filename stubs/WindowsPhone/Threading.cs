@@ -41,18 +41,15 @@ namespace System.Windows.Threading
     public class DispatcherTimer
     {
         public TimeSpan Interval { get; set; }
-        public bool IsEnabled { get; private set; }
         public event EventHandler Tick;
 
         public void Start()
         {
-            IsEnabled = true;
             Dispatcher.Current.Schedule(this, Interval, OnTick);
         }
 
         public void Stop()
         {
-            IsEnabled = false;
             Dispatcher.Current.Cancel(this);
         }
 
