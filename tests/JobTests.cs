@@ -110,7 +110,7 @@ namespace MusicGameTest.Tests
         public void SongEntry_RightWrongEmptyAndGiveUp()
         {
             var phone = new Phone(Phone.Music(20));
-            phone.Do("wait 1", "tap playGameButton", "wait 1", "tap keyEntryButton", "wait 1");
+            Assert.Contains("Song 1 of 10", phone.Do("wait 1", "tap playGameButton", "wait 1", "tap keyEntryButton", "wait 1"));
             Assert.Contains("(ad: AdDuplex)", phone.Do("key songNameBox Enter"));
             Assert.Equal("", phone.Find<TextBlock>("resultText").Text);
 
@@ -122,6 +122,9 @@ namespace MusicGameTest.Tests
             Assert.Equal(0, StatManager.getInstance().statData.KeyEntry.FirstTryCount);
 
             phone.Do("wait 2");
+            Assert.Contains("[giveupButton: give up] (disabled)", phone.Do("tap button1"));
+            Assert.Equal(MediaState.Paused, MediaPlayer.State);
+            Assert.Contains("[giveupButton: give up]\n", phone.Do("tap button1").Replace("\r", ""));
             string playing = Phone.Playing;
             screen = phone.Do("tap giveupButton");
             Assert.Contains("  " + playing + "\n", screen.Replace("\r", ""));
