@@ -177,14 +177,14 @@ namespace WindowsPhone
             AutoCompleteBox box = Target<AutoCompleteBox>(name);
             if (box == null) return;
             box.Text += text;
-            Guard(() => box.RaiseKey(System.Windows.Input.Key.Unknown));
+            Guard(() => box.RaiseKey(Key.Unknown));
         }
 
         void PressKey(string name, Key pressed)
         {
             AutoCompleteBox box = Target<AutoCompleteBox>(name);
             if (box == null) return;
-            if (pressed == System.Windows.Input.Key.Back && box.Text.Length > 0) box.Text = box.Text.Substring(0, box.Text.Length - 1);
+            if (pressed == Key.Back && box.Text.Length > 0) box.Text = box.Text.Substring(0, box.Text.Length - 1);
             Guard(() => box.RaiseKey(pressed));
         }
 
