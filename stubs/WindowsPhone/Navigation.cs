@@ -11,12 +11,7 @@ using System.Windows.Navigation;
 
 namespace System.Windows.Navigation
 {
-    public class NavigationEventArgs : EventArgs
-    {
-        public object Content { get; }
-        public Uri Uri { get; }
-        public NavigationEventArgs(object content, Uri uri) { Content = content; Uri = uri; }
-    }
+    public class NavigationEventArgs : EventArgs { }
 
     public class NavigatingCancelEventArgs : CancelEventArgs
     {
@@ -26,10 +21,7 @@ namespace System.Windows.Navigation
 
     public class NavigationFailedEventArgs : EventArgs
     {
-        public Uri Uri { get; }
-        public Exception Exception { get; }
         public bool Handled { get; set; }
-        public NavigationFailedEventArgs(Uri uri, Exception exception) { Uri = uri; Exception = exception; }
     }
 
     public class NavigationService
@@ -101,9 +93,9 @@ namespace Microsoft.Phone.Controls
             {
                 pageType = XamlLoader.ClassOf(source);
             }
-            catch (XamlParseException e)
+            catch (XamlParseException)
             {
-                var failed = new NavigationFailedEventArgs(source, e);
+                var failed = new NavigationFailedEventArgs();
                 NavigationFailed?.Invoke(this, failed);
                 if (failed.Handled) return;
                 throw;
@@ -131,7 +123,7 @@ namespace Microsoft.Phone.Controls
             page.NavigationService = new NavigationService(this);
             page.NavigationContext = new NavigationContext(source);
             Content = page;
-            var args = new NavigationEventArgs(page, source);
+            var args = new NavigationEventArgs();
             Navigated?.Invoke(this, args);
             page.OnNavigatedTo(args);
             foreach (UIElement element in WindowsPhone.Device.Elements(page, false))

@@ -13,7 +13,7 @@ namespace Microsoft.Phone.Shell
     public class DeactivatedEventArgs : EventArgs { }
     public class ClosingEventArgs : EventArgs { }
 
-    public class PhoneApplicationService : IApplicationService
+    public class PhoneApplicationService
     {
         public static PhoneApplicationService Current { get; private set; }
         public IdleDetectionMode UserIdleDetectionMode { get; set; }
@@ -24,9 +24,6 @@ namespace Microsoft.Phone.Shell
 
         public PhoneApplicationService() { Current = this; }
 
-        void IApplicationService.StartService(ApplicationServiceContext context) { }
-        void IApplicationService.StopService() { }
-
         internal void RaiseLaunching() { Launching?.Invoke(this, new LaunchingEventArgs()); }
         internal void RaiseActivated() { Activated?.Invoke(this, new ActivatedEventArgs()); }
         internal void RaiseDeactivated() { Deactivated?.Invoke(this, new DeactivatedEventArgs()); }
@@ -36,7 +33,7 @@ namespace Microsoft.Phone.Shell
 
 namespace Microsoft.Phone.Tasks
 {
-    public enum MarketplaceContentType { Applications, Music }
+    public enum MarketplaceContentType { Applications }
 
     public class MarketplaceDetailTask
     {
@@ -77,11 +74,7 @@ namespace Microsoft.Phone.Marketplace
 
 namespace Microsoft.Advertising
 {
-    public class AdErrorEventArgs : EventArgs
-    {
-        public Exception Error { get; }
-        public AdErrorEventArgs(Exception error) { Error = error; }
-    }
+    public class AdErrorEventArgs : EventArgs { }
 }
 
 namespace Microsoft.Advertising.Mobile.UI
@@ -97,7 +90,7 @@ namespace Microsoft.Advertising.Mobile.UI
 
         public AdControl()
         {
-            Loaded += (sender, e) => ErrorOccurred?.Invoke(this, new AdErrorEventArgs(new Exception("No ad server can be reached.")));
+            Loaded += (sender, e) => ErrorOccurred?.Invoke(this, new AdErrorEventArgs());
         }
     }
 }

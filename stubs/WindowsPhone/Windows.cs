@@ -100,9 +100,7 @@ namespace System.Windows
 
     public class ApplicationUnhandledExceptionEventArgs : EventArgs
     {
-        public Exception ExceptionObject { get; }
         public bool Handled { get; set; }
-        public ApplicationUnhandledExceptionEventArgs(Exception exception) { ExceptionObject = exception; }
     }
 
     public class Application
@@ -136,7 +134,7 @@ namespace System.Windows
         /// <summary>Returns false when no handler marked the exception handled.</summary>
         internal bool RaiseUnhandledException(Exception exception)
         {
-            var args = new ApplicationUnhandledExceptionEventArgs(exception);
+            var args = new ApplicationUnhandledExceptionEventArgs();
             UnhandledException?.Invoke(this, args);
             return args.Handled;
         }
