@@ -1,4 +1,6 @@
+using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Windows.Controls;
 using Microsoft.Phone.Marketplace;
 using Microsoft.Xna.Framework.Media;
@@ -68,6 +70,15 @@ namespace MusicGameTest.Tests
             Assert.Equal(10, MusicPresenter.Current.AllSongs.Count);
             Assert.True(MusicPresenter.Current.AllSongs.All(song => string.CompareOrdinal(song.Name, "Song 11") >= 0));
             Assert.True(string.CompareOrdinal(Phone.Playing, "Song 11") >= 0);
+
+            // A playlist of 10 that lists a song twice still gives a round its 10 songs.
+            string music = Phone.Music(20);
+            File.WriteAllLines(Path.Combine(music, "Twice.m3u"), Enumerable.Range(11, 9).Append(11).Select(i => $"Song {i:00}.mp3"));
+            phone = new Phone(music, paid: true);
+            phone.Do("wait 1", "tap playGameButton", "wait 1", "pick playlistPicker 1", "tap multipleChoiceButton", "wait 1");
+            var round = Task.Run(() => { for (int i = 1; i < 10; i++) phone.Do("tap " + phone.Answer, "wait 2"); });
+            Assert.True(round.Wait(10000));
+            Assert.Equal("Song 10 of 10", phone.Find<TextBlock>("songsLeftText").Text);
         }
 
         [Fact]
@@ -89,6 +100,7 @@ namespace MusicGameTest.Tests
             Assert.DoesNotContain("Total score: 0", screen);
             Assert.Equal(1, StatManager.getInstance().statData.MultipleChoice.SongsPlayed);
             Assert.Equal(0, StatManager.getInstance().statData.MultipleChoice.FirstTryCount);
+            Assert.Equal(0, StatManager.getInstance().statData.MultipleChoice.BestRoundScore);
 
             Assert.DoesNotContain("Song 2 of 10", phone.Do("wait 1.9"));
             Assert.Contains("Song 2 of 10", phone.Do("wait 0.2"));
@@ -104,6 +116,16 @@ namespace MusicGameTest.Tests
             Assert.Equal(MediaState.Playing, MediaPlayer.State);
             Assert.Contains(bars, bar => bar.Height > 4);
             Assert.NotEqual(score, phone.Find<TextBlock>("songScoreBlock").Text);
+
+            // A library of 12 songs with 3 names still gets its four choices.
+            string music = Phone.Music(0);
+            foreach (string name in new[] { "Intro", "Outro", "Interlude" })
+            {
+                foreach (string extension in new[] { ".mp3", ".wma", ".m4a", ".aac" }) File.WriteAllText(Path.Combine(music, name + extension), "");
+            }
+            var threeNames = Task.Run(() => new Phone(music).Do("wait 1", "tap playGameButton", "wait 1", "tap multipleChoiceButton", "wait 1"));
+            Assert.True(threeNames.Wait(10000));
+            Assert.Contains("Song 1 of 10", threeNames.Result);
         }
 
         [Fact]
@@ -120,6 +142,7 @@ namespace MusicGameTest.Tests
             Assert.Contains("Correct!", screen);
             Assert.NotEqual("Total score: 0", phone.Find<TextBlock>("totalScoreBlock").Text);
             Assert.Equal(0, StatManager.getInstance().statData.KeyEntry.FirstTryCount);
+            Assert.Equal(0, StatManager.getInstance().statData.KeyEntry.BestRoundScore);
 
             phone.Do("wait 2");
             Assert.Contains("[giveupButton: give up] (disabled)", phone.Do("tap button1"));
@@ -157,7 +180,9 @@ namespace MusicGameTest.Tests
         [Fact]
         public void RoundCompleted_ShowsResultsAndGoesBackToModeChoice()
         {
-            var phone = new Phone(Phone.Music(20));
+            string music = Phone.Music(0);
+            for (int i = 1; i <= 20; i++) File.WriteAllText(Path.Combine(music, $"Rock & Roll {i:00}.mp3"), "");
+            var phone = new Phone(music);
             GameSettings.getInstance().SongsPerRound = 2;
             phone.Do("wait 1", "tap playGameButton", "wait 1", "tap multipleChoiceButton", "wait 1");
             string first = Phone.Playing;

@@ -303,8 +303,11 @@ namespace MusicGameTest
             totalCumulativeTime += MediaPlayer.PlayPosition.TotalSeconds;
 
             StatManager.getInstance().statData.addGame(difficulty, (int)currentScore, firstTry, MediaPlayer.PlayPosition.TotalSeconds);
-            // A round entry is recorded after every win, using the running cumulative score.
-            StatManager.getInstance().statData.addRound(difficulty, (int)cumulativeScore, GameSettings.getInstance().RoundsEnabled);
+            // With rounds on, doRoundOver records the round; with them off, the running total.
+            if (!GameSettings.getInstance().RoundsEnabled)
+            {
+                StatManager.getInstance().statData.addRound(difficulty, (int)cumulativeScore, GameSettings.getInstance().RoundsEnabled);
+            }
 
             newSongTimer.Start();
         }
@@ -318,7 +321,7 @@ namespace MusicGameTest
             // tries in 10 songs gives percentCorrect=70.00.
             string nextPage = String.Format("/Name My Tune Shared;component/RoundCompletedPage.xaml?finalScore={0}&percentCorrect={1:0.00}&averageTime={2:0.00}&fastestSong={3}&fastestScore={4}",
                 (int)cumulativeScore, 100.0 * firstTryCount / GameSettings.getInstance().SongsPerRound, 
-                totalCumulativeTime / GameSettings.getInstance().SongsPerRound, bestSong, (int)bestSongScore);
+                totalCumulativeTime / GameSettings.getInstance().SongsPerRound, Uri.EscapeDataString(bestSong), (int)bestSongScore);
 
             this.nextPage = nextPage;
             MultOut.Begin();
@@ -354,7 +357,7 @@ namespace MusicGameTest
             answerSong = MusicPresenter.Current.AllSongs[r.Next(MusicPresenter.Current.AllSongs.Count)];
 
             // Only check for occurrence if there are at least as many songs as the round length
-            if (GameSettings.getInstance().RoundsEnabled && MusicPresenter.Current.AllSongs.Count >= GameSettings.getInstance().SongsPerRound)
+            if (GameSettings.getInstance().RoundsEnabled && MusicPresenter.Current.AllSongs.Distinct().Count() >= GameSettings.getInstance().SongsPerRound)
             {
                 // Repeats are only ruled out when the library has at least as many songs as the
                 // round, so this loop always has a song left to find.
@@ -373,15 +376,15 @@ namespace MusicGameTest
 
 
             List<string> otherChoices = new List<string>();
-            // This needs 3 names distinct from each other. When the library holds exactly 3 songs,
-            // the answer's name is allowed among them. With fewer distinct names than needed, the
-            // loop never ends.
+            // This needs 3 names distinct from each other. When the library holds 3 names or fewer,
+            // the answer's name is allowed among them, and repeats once every name is taken.
+            int distinctNames = MusicPresenter.Current.AllSongs.Select(s => s.Name).Distinct().Count();
             while (otherChoices.Count < 3)
             {
                 int next = r.Next(MusicPresenter.Current.AllSongs.Count);
                 string nextName = MusicPresenter.Current.AllSongs[next].Name;
-                if (!otherChoices.Contains(nextName) &&
-                    (answerSong.Name != nextName || MusicPresenter.Current.AllSongs.Count == 3))
+                if ((!otherChoices.Contains(nextName) || otherChoices.Count >= distinctNames) &&
+                    (answerSong.Name != nextName || distinctNames <= 3))
                 {
                     otherChoices.Add(MusicPresenter.Current.AllSongs[next].Name);
                 }
@@ -433,7 +436,11 @@ namespace MusicGameTest
                 MediaPlayer.Resume();
 
                 spectrumVisualizer1.Mode = VisualizerMode.ACTIVE;
-                scoreTimer.Start();
+                // Between songs no question is live, so the clock stays stopped.
+                if (!choosingNewSong)
+                {
+                    scoreTimer.Start();
+                }
             }
         }
 

@@ -158,13 +158,14 @@ namespace MusicGameTest
         }
 
         /// <summary>
-        /// Back is handled manually rather than cancelled, but backToStart is still set so the
-        /// stack unwinds the same way.
+        /// Back is cancelled and handled manually, with backToStart set so the stack unwinds the
+        /// same way.
         /// </summary>
         protected override void OnBackKeyPress(CancelEventArgs e)
         {
             GameSettings.backToStart = true;
             NavigationService.GoBack();
+            e.Cancel = true;
         }
 
 

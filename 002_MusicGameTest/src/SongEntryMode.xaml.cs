@@ -267,7 +267,7 @@ namespace MusicGameTest
             this.gameIsOver = true;
             // The percentage and average time divide by SongsPerRound. This is reached only when
             // rounds are enabled, after every song in the round has been played.
-            this.nextPage = string.Format("/Name My Tune Shared;component/RoundCompletedPage.xaml?finalScore={0}&percentCorrect={1:0.00}&averageTime={2:0.00}&fastestSong={3}&fastestScore={4}", (int) this.cumulativeScore, (100.0 * this.firstTryCount/GameSettings.getInstance().SongsPerRound), totalCumulativeTime/GameSettings.getInstance().SongsPerRound, this.bestSong, (int) this.bestSongScore);
+            this.nextPage = string.Format("/Name My Tune Shared;component/RoundCompletedPage.xaml?finalScore={0}&percentCorrect={1:0.00}&averageTime={2:0.00}&fastestSong={3}&fastestScore={4}", (int) this.cumulativeScore, (100.0 * this.firstTryCount/GameSettings.getInstance().SongsPerRound), totalCumulativeTime/GameSettings.getInstance().SongsPerRound, Uri.EscapeDataString(this.bestSong), (int) this.bestSongScore);
             SongEntryOut.Begin();
 
         }
@@ -292,7 +292,7 @@ namespace MusicGameTest
             // Repeats are excluded only when the library has at least as many songs as the round.
             // Otherwise the while loop could never find an unused song.
             if (GameSettings.getInstance().RoundsEnabled
-                && MusicPresenter.Current.AllSongs.Count >= GameSettings.getInstance().SongsPerRound)
+                && MusicPresenter.Current.AllSongs.Distinct().Count() >= GameSettings.getInstance().SongsPerRound)
             {
                 while (previousAnswers.Contains(answerSong))
                 {
@@ -374,7 +374,11 @@ namespace MusicGameTest
             // Play position is the time taken to guess. It is read before the next song starts.
             StatManager.getInstance().statData.addGame(difficulty, (int)currentScore, this.firstTry, MediaPlayer.PlayPosition.TotalSeconds);
 
-            StatManager.getInstance().statData.addRound(difficulty, (int)this.cumulativeScore, GameSettings.getInstance().RoundsEnabled);
+            // With rounds on, doRoundOver records the round; with them off, the running total.
+            if (!GameSettings.getInstance().RoundsEnabled)
+            {
+                StatManager.getInstance().statData.addRound(difficulty, (int)this.cumulativeScore, GameSettings.getInstance().RoundsEnabled);
+            }
 
             if (this.currentScore > this.bestSongScore)
             {

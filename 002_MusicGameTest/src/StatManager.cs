@@ -44,8 +44,8 @@ namespace MusicGameTest
         }
 
         /// <summary>
-        /// The games call this with the running total after every win and at the round's end, so only the best
-        /// total is kept, apart for rounds on and off.
+        /// The games call this at a round's end, and with rounds off with the running total after every win, so
+        /// only the best total is kept, apart for rounds on and off.
         /// </summary>
         public void addRound(Difficulty difficulty, int score, bool roundsEnabled)
         {
