@@ -109,7 +109,7 @@ namespace MusicGameTest
             // Points lost per tick so a full score drains to zero in maxSeconds. With maxScore
             // 1000 and 30 seconds that is 0.033 / 30 * 1000, about 1.1 per tick. Read after
             // maxSeconds is set from the settings, so the settings length is what counts.
-            scoreDecrement = ((double)scoreTimer.Interval.TotalSeconds)/maxSeconds * maxScore;
+            scoreDecrement = scoreTimer.Interval.TotalSeconds/maxSeconds * maxScore;
 
             #endregion
 
@@ -233,7 +233,7 @@ namespace MusicGameTest
             }
         }
 
-        private void newSongTimer_Tick(object o, EventArgs sender)
+        private void newSongTimer_Tick(object sender, EventArgs e)
         {
             // The timer repeats, so it is stopped on its first tick to pick exactly one song per
             // delay.
@@ -241,7 +241,7 @@ namespace MusicGameTest
             this.newSongTimer.Stop();
         }
 
-        private void scoreTimer_Tick(object o, EventArgs sender)
+        private void scoreTimer_Tick(object sender, EventArgs e)
         {
             this.currentScore -= this.scoreDecrement;
             // Falling below zero is treated as running out of time. The score is clamped so the
