@@ -319,11 +319,10 @@ namespace MusicGameTest
             gameIsOver = true;
             // Dividing by SongsPerRound assumes a full round was played. For example, 7 first
             // tries in 10 songs gives percentCorrect=70.00.
-            string nextPage = String.Format("/Name My Tune Shared;component/RoundCompletedPage.xaml?finalScore={0}&percentCorrect={1:0.00}&averageTime={2:0.00}&fastestSong={3}&fastestScore={4}",
+            nextPage = String.Format("/Name My Tune Shared;component/RoundCompletedPage.xaml?finalScore={0}&percentCorrect={1:0.00}&averageTime={2:0.00}&fastestSong={3}&fastestScore={4}",
                 (int)cumulativeScore, 100.0 * firstTryCount / GameSettings.getInstance().SongsPerRound, 
                 totalCumulativeTime / GameSettings.getInstance().SongsPerRound, Uri.EscapeDataString(bestSong), (int)bestSongScore);
 
-            this.nextPage = nextPage;
             MultOut.Begin();
         }
 
