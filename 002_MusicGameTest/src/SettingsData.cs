@@ -60,7 +60,7 @@ namespace MusicGameTest
         public static int minSongsToPlay = 10;
 
         public static String settingsfilename = "gamesettings.dat";
-        public static String settigsUpdateFile = "updatedSettings.dat";
+        public static String settingsUpdateFile = "updatedSettings.dat";
         public static String freefilename = "freeorpaid.dat";
         public static String playlistFilterFile = "playlistFilterData.dat";
 
@@ -101,16 +101,15 @@ namespace MusicGameTest
                 return false;
             }
 
-            String filename = settingsfilename;
             using (IsolatedStorageFile isf = IsolatedStorageFile.GetUserStoreForApplication())
             {
                 // The old file is deleted first so a shorter XML document cannot leave trailing
                 // bytes behind.
-                if (isf.FileExists(filename))
+                if (isf.FileExists(settingsfilename))
                 {
-                    isf.DeleteFile(filename);
+                    isf.DeleteFile(settingsfilename);
                 }
-                using (IsolatedStorageFileStream stream = isf.CreateFile(filename))
+                using (IsolatedStorageFileStream stream = isf.CreateFile(settingsfilename))
                 {
                     XmlSerializer writer = new XmlSerializer(instance.GetType());
                     writer.Serialize(stream, instance);
@@ -128,10 +127,9 @@ namespace MusicGameTest
 
             using (IsolatedStorageFile isf = IsolatedStorageFile.GetUserStoreForApplication())
             {
-                String filename = settingsfilename;
-                if (isf.FileExists(filename))
+                if (isf.FileExists(settingsfilename))
                 {
-                    using (IsolatedStorageFileStream stream = isf.OpenFile(filename, FileMode.Open, FileAccess.Read))
+                    using (IsolatedStorageFileStream stream = isf.OpenFile(settingsfilename, FileMode.Open, FileAccess.Read))
                     {
                         XmlSerializer reader = new XmlSerializer(typeof(SettingsData));
                         theData = (SettingsData)reader.Deserialize(stream);
@@ -152,8 +150,7 @@ namespace MusicGameTest
         /// </summary>
         public static Boolean IsDarkTheme()
         {
-            Boolean darkTheme = Visibility.Visible == (Visibility)Application.Current.Resources["PhoneDarkThemeVisibility"];
-            return darkTheme;
+            return Visibility.Visible == (Visibility)Application.Current.Resources["PhoneDarkThemeVisibility"];
         }
 
 
