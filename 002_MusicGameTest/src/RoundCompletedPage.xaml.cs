@@ -51,7 +51,7 @@ namespace MusicGameTest
 
 
                 // The score is normalised against the maximum possible for the round. For example,
-                // 850 over 10 songs × a maxScore of 100 gives 0.85, which grades A. Changing
+                // 8500 over 10 songs × a maxScore of 1000 gives 0.85, which grades A. Changing
                 // SongsPerRound mid-round would skew this.
                 double normalizedScore = Convert.ToDouble(finalScoreBlock.Text);
                 normalizedScore /= (GameSettings.getInstance().SongsPerRound * StatManager.maxScore);
